@@ -1,0 +1,9 @@
+namespace SolvoRix
+{
+    public abstract class ARBaseBusiness
+    {
+        protected ARBaseBusiness()
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using SQLite;
+namespace SolvoRix
+{
+    public interface ARRetailersInterface : ARBaseInterface<RetailersEntity>
+    {
+        int CountIsNew(SQLiteConnection sqliteConnection);
+    }
+}

@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+using SQLite;
+
+namespace SolvoRix
+{
+    /// <summary>
+    /// Answer
+    /// </summary>
+    public class Answer
+    {
+        [JsonProperty(PropertyName = "answer")]
+        public int GetAnswer { get; set; }
+    }
+}

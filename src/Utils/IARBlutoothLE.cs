@@ -1,0 +1,9 @@
+using Plugin.BLE.Abstractions.Contracts;
+
+namespace SolvoRix.Utils
+{
+    public interface IARBlutoothLE
+    {
+		IBluetoothLE Current();
+    }
+}

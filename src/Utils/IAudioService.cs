@@ -1,0 +1,7 @@
+namespace SolvoRix.Utils
+{
+    public interface IAudioService
+    {
+		void Beep();
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+namespace SolvoRix.View
+{
+    public interface IRendererService<T>
+    {
+        T Get(VisualElement element);
+    }
+}
