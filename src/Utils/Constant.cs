@@ -107,13 +107,13 @@ namespace SolvoRix.Utils
 
 		public static class Url
 		{
-            public const string URL = "https://api.receiptcloud.example/";
-            public const string USER_LOGIN_URL = "https://api.receiptcloud.example/users/login?key={0}&user_id={1}&user_name={2}-{3}";
-			public const string FEEDBACK_DEVICE_URL = "https://api.receiptcloud.example/devices/feedback";
-			public const string RECEIPTS_DEVICE_URL = "https://api.receiptcloud.example/devices/receipts?key={0}&session={1}&beacon_id={2}";
-			public const string RECEIPTS_URL = "https://api.receiptcloud.example/receipts?key={0}&session={1}&retailer_id={2}&device_id={3}&receipt_id={4}";
-			public const string RETAILERS_URL = "https://api.receiptcloud.example/retailers?key={0}&session={1}&retailer_id={2}";
-			public const string QRCODEDECODER_URL = "https://api.receiptcloud.example/receipts/qrcodedecoder?code={0}";
+            public static string URL { get; set; } = "https://api.receiptcloud.example/";
+            public static string USER_LOGIN_URL => URL + "users/login?key={0}&user_id={1}&user_name={2}-{3}";
+			public static string FEEDBACK_DEVICE_URL => URL + "devices/feedback";
+			public static string RECEIPTS_DEVICE_URL => URL + "devices/receipts?key={0}&session={1}&beacon_id={2}";
+			public static string RECEIPTS_URL => URL + "receipts?key={0}&session={1}&retailer_id={2}&device_id={3}&receipt_id={4}";
+			public static string RETAILERS_URL => URL + "retailers?key={0}&session={1}&retailer_id={2}";
+			public static string QRCODEDECODER_URL => URL + "receipts/qrcodedecoder?code={0}";
 		}
 
 	}
