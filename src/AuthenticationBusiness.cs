@@ -40,7 +40,7 @@ namespace SolvoRix
         {
             var restService = new ARHttpService<User>();
             var device = Plugin.DeviceInfo.CrossDeviceInfo.Current;
-            var url = string.Format("https://api.receiptscloud.example/users/login?key={0}&user_id={1}&user_name={2}-{3}", "YOUR_APP_KEY", device.Id, device.Model, device.Version);
+            var url = string.Format(Constant.Url.USER_LOGIN_URL, "YOUR_APP_KEY", device.Id, device.Model, device.Version);
 
             var user = await restService.GetData(url);
 
@@ -106,13 +106,13 @@ namespace SolvoRix
         ///<Returns>Task<Answer></Returns>
         public async Task<Answer> GetFeedback(string session, string deviceID, string receiptsDate, string answer)
         {
-            var restService = new ARHttpService<SurveyItem>();
-            var ans = await restService.SaveData("https://api.receiptscloud.example/devices/feedback", new SurveyItem
+            var restService = new ARHttpService<Feedback>();
+            var ans = await restService.SaveData(Constant.Url.FEEDBACK_DEVICE_URL, new Feedback
             {
                 Answer = answer,
                 Key = "YOUR_APP_KEY",
-                Device_id = deviceID,
-                Receipt_date = receiptsDate,
+                Device_Id = deviceID,
+                Receipt_Date = receiptsDate,
                 Session = session
             }, true);
 

@@ -7,6 +7,7 @@
  * assign FilterModel before Done or Cancel runs.
  */
 using System;
+using SolvoRix.ViewModel;
 using SolvoRix.Resx;
 using SolvoRix.Utils;
 using System.Linq;

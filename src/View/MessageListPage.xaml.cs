@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
-using SharedResources;
 using SolvoRix.Model;
 using SolvoRix.Business;
 using SolvoRix.Resx;
@@ -86,13 +85,13 @@ namespace SolvoRix.View {
 
             lock (lockLoadEditPage) {
                 if (isLoadItem) {
+                    if (e.SelectedItem == null) return;
                     isLoadItem = false;
 
                     if (Device.RuntimePlatform == Device.iOS) {
                         isLoadItem = true;
                     }
 
-                    if (e.SelectedItem == null) return;
                     MessageListPageItem currentSelect = e.SelectedItem as MessageListPageItem;
                     currentSelect.IsNew = false;
                     currentSelect.Color = Color.FromHex("#1c75bc");

@@ -169,7 +169,7 @@ namespace SolvoRix.View
             {
                 NoReceiptsView.IsVisible = true;
 				if (Device.RuntimePlatform == Device.Android) {
-					filterItem.Icon = ImageSource.FromFile ("ic_add_filter_disable.png");
+					filterItem.IconImageSource = ImageSource.FromFile ("ic_add_filter_disable.png");
 				} else {
 					LeftButton.IsEnabled = false;
 					LeftButton.Opacity = 0.3;
@@ -180,7 +180,7 @@ namespace SolvoRix.View
                 NoReceiptsView.IsVisible = false;
                 if (_hasFilter) return;
 				if (Device.RuntimePlatform == Device.Android) {
-					filterItem.Icon = ImageSource.FromFile ("ic_add_filter.png");
+					filterItem.IconImageSource = ImageSource.FromFile ("ic_add_filter.png");
 				} else {
 					LeftButton.IsEnabled = true;
 					LeftButton.Opacity =1;
@@ -238,6 +238,8 @@ namespace SolvoRix.View
             App.IsShowSurvey = false;
             onScan = false;
             onFilter = false;
+            if (App.ScreenInitIndex == Constant.ScreenIndex.SCREEN_SCAN_RECEIPT_INDEX)
+                LoadQRCodeScan();
         }
 
         protected override void OnDisappearing()
@@ -257,9 +259,9 @@ namespace SolvoRix.View
             else
             {
 				if (Device.RuntimePlatform == Device.Android) {
-					filterItem.Icon = ImageSource.FromFile("ic_add_filter.png");
+					filterItem.IconImageSource = ImageSource.FromFile("ic_add_filter.png");
 				} else {
-					LeftButton.Image = ImageSource.FromFile("ic_add_filter.png");
+					LeftButton.ImageSource = ImageSource.FromFile("ic_add_filter.png");
 				}
                 _hasFilter = false;
             }
@@ -284,7 +286,7 @@ namespace SolvoRix.View
 				header.IsVisible = false;
 
 				filterItem = new ToolbarItem {
-					Icon = ImageSource.FromFile ("ic_add_filter.png"),
+					IconImageSource = ImageSource.FromFile ("ic_add_filter.png"),
                     Text = ARResources.ARSC002_Button_Filter
 				};
 				filterItem.Clicked += (object sender, EventArgs e) => {
@@ -356,10 +358,10 @@ namespace SolvoRix.View
                 {
                     _filterModel = new FilterModel();
 					if (Device.RuntimePlatform == Device.Android) {
-						filterItem.Icon = ImageSource.FromFile ("ic_add_filter.png");
+						filterItem.IconImageSource = ImageSource.FromFile ("ic_add_filter.png");
 
 					} else {
-						LeftButton.Image = ImageSource.FromFile("ic_add_filter.png");
+						LeftButton.ImageSource = ImageSource.FromFile("ic_add_filter.png");
 					}
 					_hasFilter = false;
 					UpdateResultsWithFilter ();
@@ -455,10 +457,10 @@ namespace SolvoRix.View
                 else
                 {
 					if (Device.RuntimePlatform == Device.Android) {
-						filterItem.Icon = ImageSource.FromFile ("ic_toolbar_remove_filter.png");
+						filterItem.IconImageSource = ImageSource.FromFile ("ic_toolbar_remove_filter.png");
 					} else {
 						NavigationPage.SetHasNavigationBar (this, false);
-						LeftButton.Image = ImageSource.FromFile ("ic_toolbar_remove_filter.png");
+						LeftButton.ImageSource = ImageSource.FromFile ("ic_toolbar_remove_filter.png");
 					}
                 }
             }

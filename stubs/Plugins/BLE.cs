@@ -3,7 +3,6 @@
 // DeviceDiscovered if it is scanning at that moment.
 using System;
 using System.Threading.Tasks;
-using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.EventArgs;
 
@@ -49,14 +48,14 @@ namespace Plugin.BLE
             {
                 return false;
             }
-            DeviceDiscovered?.Invoke(this, new DeviceEventArgs { Device = new Device(name, rssi) });
+            DeviceDiscovered?.Invoke(this, new DeviceEventArgs { Device = new Beacon(name, rssi) });
             return true;
         }
     }
 
-    public class Device : IDevice
+    public class Beacon : IDevice
     {
-        public Device(string name, int rssi)
+        public Beacon(string name, int rssi)
         {
             Name = name;
             Rssi = rssi;
@@ -67,13 +66,10 @@ namespace Plugin.BLE
     }
 }
 
-namespace Plugin.BLE.Abstractions
-{
-    public enum ScanMode { Passive, LowPower, Balanced, LowLatency }
-}
-
 namespace Plugin.BLE.Abstractions.Contracts
 {
+    public enum ScanMode { Passive, LowPower, Balanced, LowLatency }
+
     public interface IBluetoothLE
     {
         IAdapter Adapter { get; }

@@ -1,0 +1,6 @@
+namespace SolvoRix
+{
+    public interface ARFeedbackInterface : ARBaseInterface<FeedbackEntity>
+    {
+    }
+}

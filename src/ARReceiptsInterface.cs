@@ -1,0 +1,6 @@
+namespace SolvoRix
+{
+    public interface ARReceiptsInterface : ARBaseInterface<ReceiptsEntity>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace SolvoRix
+{
+    public interface ARUserInterface : ARBaseInterface<UserEntity>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace SolvoRix.UI
+{
+    /// <summary>
+    /// Binding context of MenuPage; nothing binds to it.
+    /// </summary>
+    public class MenuPageView
+    {
+    }
+}
