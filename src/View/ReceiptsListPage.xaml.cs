@@ -229,6 +229,8 @@ namespace SolvoRix.View
             if (First)
             {
                 Initial();
+                if (App.ScreenInitIndex == Constant.ScreenIndex.SCREEN_SCAN_RECEIPT_INDEX)
+                    LoadQRCodeScan();
             }
             isLoadItem = true;
             base.OnAppearing();
@@ -238,8 +240,6 @@ namespace SolvoRix.View
             App.IsShowSurvey = false;
             onScan = false;
             onFilter = false;
-            if (App.ScreenInitIndex == Constant.ScreenIndex.SCREEN_SCAN_RECEIPT_INDEX)
-                LoadQRCodeScan();
         }
 
         protected override void OnDisappearing()
