@@ -41,6 +41,13 @@ namespace Plugin.BLE
 
         public Task DisconnectDeviceAsync(IDevice device) => Task.CompletedTask;
 
+        /// <summary>The app that used the radio has ended (the phone starts a new one).</summary>
+        public void Reset()
+        {
+            IsScanning = false;
+            DeviceDiscovered = null;
+        }
+
         /// <summary>A beacon near the phone: discovered when the adapter is scanning.</summary>
         public bool Advertise(string name, int rssi)
         {

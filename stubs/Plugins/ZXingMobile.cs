@@ -36,6 +36,15 @@ namespace ZXing.Net.Mobile.Forms
         public bool IsScanning { get; set; }
         public bool IsTorchOn { get; set; }
 
+        /// <summary>The app that made the views has ended (the phone starts a new one).</summary>
+        public static void ForgetAll()
+        {
+            lock (views)
+            {
+                views.Clear();
+            }
+        }
+
         /// <summary>A camera frame (RGBA pixels): decoded by each view that is scanning.</summary>
         public static int ShowFrame(byte[] rgba, int width, int height)
         {
