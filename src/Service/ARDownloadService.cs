@@ -43,7 +43,8 @@ namespace SolvoRix.Service
                 var decoder = await qrBusiness.GetQRCodedDecoder(code);
                 if (decoder == null || string.IsNullOrEmpty(decoder.ReceiptId))
                 {
-                    Fail(CrossConnectivity.Current.IsConnected ? Constant.Message.MESS_AR0008 : Constant.Message.MESS_AR0007);
+                    // No answer at all (not even a login) means the server is unreachable, not the code invalid.
+                    Fail(CrossConnectivity.Current.IsConnected && await new AuthenticationBusiness().UserLogin() != null ? Constant.Message.MESS_AR0008 : Constant.Message.MESS_AR0007);
                     return;
                 }
                 if (qrBusiness.GetReceiptsData(decoder.ReceiptId) != null)
@@ -186,6 +187,7 @@ namespace SolvoRix.Service
             {
                 MessagingCenter.Send(item, Constant.ARMessagingCenter.SCANQRCODESUCCESS);
                 MessagingCenter.Send<string>("", Constant.ARMessagingCenter.RELOADRECEIPLIST);
+                MessagingCenter.Send<string>("", Constant.ARMessagingCenter.UNREADEMESSAGE);
             });
         }
 
