@@ -54,7 +54,11 @@ namespace Phone
                 action();
                 return;
             }
-            var task = new Task(action);
+            Task task;
+            using (ExecutionContext.SuppressFlow())
+            {
+                task = new Task(action);   // as on the phone, what the app sets on its main thread (the culture) stays
+            }
             if (!Enqueue(task.RunSynchronously) || !SpinWait.SpinUntil(() => task.IsCompleted || !thread.IsAlive, Timeout.Infinite) || !task.IsCompleted)
             {
                 throw new ObjectDisposedException("the phone's session has ended");
