@@ -23,7 +23,7 @@ namespace SolvoRix.Linux
     /// </summary>
     public static class LinuxHead
     {
-        static readonly object shareSubscriber = new object();
+        static readonly object headSubscriber = new object();
 
         /// <summary>
         /// The platform (iOS when SOLVORIX_PLATFORM is "iOS", else Android), the server setting
@@ -50,6 +50,12 @@ namespace SolvoRix.Linux
             return PhoneSession.Start(() =>
             {
                 SubscribeShare();
+                if (PhonePlatform.IsIOS)
+                {
+                    // As the iOS head does when the app becomes active again: the scanner starts.
+                    MessagingCenter.Subscribe<string>(headSubscriber, Constant.ARMessagingCenter.ONSTART,
+                        _ => MessagingCenter.Send<string>("", Constant.ARMessagingCenter.SETSCANON));
+                }
                 return new App(PhonePlatform.ScreenWidth, PhonePlatform.ScreenHeight);
             });
         }
@@ -57,8 +63,8 @@ namespace SolvoRix.Linux
         /// <summary>The share sheet answers "OpenShare" as on Android.</summary>
         static void SubscribeShare()
         {
-            MessagingCenter.Unsubscribe<Share>(shareSubscriber, Constant.ARMessagingCenter.OPENSHARE);
-            MessagingCenter.Subscribe<Share>(shareSubscriber, Constant.ARMessagingCenter.OPENSHARE,
+            MessagingCenter.Unsubscribe<Share>(headSubscriber, Constant.ARMessagingCenter.OPENSHARE);
+            MessagingCenter.Subscribe<Share>(headSubscriber, Constant.ARMessagingCenter.OPENSHARE,
                 share => ShareSheet.Share(share.url, share.subject, share.body));
         }
     }
