@@ -91,7 +91,7 @@ namespace SolvoRix.Business
                     ReceiptId = item3.ReceiptId,
                     Url = item3.Url,
                     BackUrl = item3.BackUrl,
-                    Uploaded = date.ToString("yyyy-MM-dd HH:mm:ss"),
+                    Uploaded = date.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture),
                     UrlLocal = "",
                     BackUrlLocal = "",
                     Tag = tag
