@@ -66,11 +66,7 @@ namespace SolvoRix.Linux
     {
         public void Beep()
         {
-            lock (PhonePlatform.Log)
-            {
-                PhonePlatform.Log.Add("[beep]");
-                PhonePlatform.Output.WriteLine("[beep]");
-            }
+            PhonePlatform.Print("[beep]");
         }
     }
 

@@ -46,7 +46,8 @@ namespace Phone
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
         }
 
-        internal static void Print(string text)
+        /// <summary>A line the phone shows the user outside the screen (alerts, devices): printed and logged.</summary>
+        public static void Print(string text)
         {
             lock (Log)
             {
