@@ -88,12 +88,12 @@ namespace SolvoRix
                 var filename = Path.GetFileName(uri.AbsolutePath);
                 if (filename != null)
                 {
-                    if (retry % 2 == 0)
+                    if (retry <= 2)
                     {
                         using (var client = new HttpClient())
                         {
                             using (var response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
-                            using (var stream = await response.Content.ReadAsStreamAsync())
+                            using (var stream = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync())
                                 return DependencyService.Get<IFileHelper>().SavePhoto(filename, stream, folder);
                         }
                     }

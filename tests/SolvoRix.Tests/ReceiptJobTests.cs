@@ -62,6 +62,18 @@ namespace SolvoRix.Tests
                 FinishGuide(app);
                 app.Do("select 0");
                 app.WaitFor("web #imageWebViewer: html receipt-INITIAL-front.png receipt-INITIAL-back.png");
+
+                // Images the server no longer has at the kept URLs are fetched again from the server.
+                app.Do("back");
+                using (var db = app.Db())
+                {
+                    db.Insert(new ReceiptsEntity { ReceiptId = "GG-000101", RetailerId = "100200300401", DeviceId = "GG-TILL-01", Uploaded = "2099-01-01 00:00:00", Tag = "",
+                        Url = app.Server.BaseUrl + "images/moved-front.png", BackUrl = app.Server.BaseUrl + "images/moved-back.png", UrlLocal = "", BackUrlLocal = "" });
+                    db.Insert(new RetailersEntity { RetailerId = "100200300401", Name = "Green Grocer" });
+                }
+                app.Do("refresh");
+                app.Do("select 0");
+                app.WaitFor("web #imageWebViewer: html receipt-GG-000101-front.png receipt-GG-000101-back.png");
             }
         }
 
