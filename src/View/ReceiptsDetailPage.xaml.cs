@@ -5,6 +5,7 @@ using SolvoRix.Service;
 using SolvoRix.Utils;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -209,9 +210,9 @@ namespace SolvoRix.View
             css.Append("', '");
             css.Append(_back);
             css.Append("', ");
-            css.Append(sCw.ToString());
+            css.Append(sCw.ToString(CultureInfo.InvariantCulture));
             css.Append(", ");
-            css.Append(sCh.ToString());
+            css.Append(sCh.ToString(CultureInfo.InvariantCulture));
             css.Append(");");
             css.Append("  $('.flipButton').click(function(e){").Append(imageWebViewer.CreateInvokeFunction("isReceipt() - 0")).Append("  });");
             css.Append(" });");
@@ -225,22 +226,22 @@ namespace SolvoRix.View
             css.Append(" border: none;");
             css.Append("-webkit-tap-highlight-color: rgba(0, 0, 0, 0);-webkit-transform: translateZ(0);");
             css.Append(" z-index: 999;");
-            css.Append(" width: ").Append(flipButtonWidthHeight.ToString()).Append("px;");
-            css.Append(" height: ").Append(flipButtonWidthHeight.ToString()).Append("px;");
-            css.Append(" top: ").Append(buttonTop.ToString()).Append("px;");
-            css.Append(" left: ").Append(buttonLeft.ToString()).Append("px;");
+            css.Append(" width: ").Append(flipButtonWidthHeight.ToString(CultureInfo.InvariantCulture)).Append("px;");
+            css.Append(" height: ").Append(flipButtonWidthHeight.ToString(CultureInfo.InvariantCulture)).Append("px;");
+            css.Append(" top: ").Append(buttonTop.ToString(CultureInfo.InvariantCulture)).Append("px;");
+            css.Append(" left: ").Append(buttonLeft.ToString(CultureInfo.InvariantCulture)).Append("px;");
             css.Append("background-color: transparent;");
             css.Append("background-image: url('reward.png'),url('page_curls_crop_gray.png');");
-            css.Append("background-size:").Append(backgroundImageWidthHeight.ToString()).Append("px ").Append(backgroundImageWidthHeight.ToString()).Append("px , contain;");
+            css.Append("background-size:").Append(backgroundImageWidthHeight.ToString(CultureInfo.InvariantCulture)).Append("px ").Append(backgroundImageWidthHeight.ToString(CultureInfo.InvariantCulture)).Append("px , contain;");
             css.Append("background-repeat: no-repeat,no-repeat;");
-            css.Append("background-position: ").Append(backgroundImagePosition.ToString()).Append("px ").Append(backgroundImagePosition.ToString()).Append("px,right bottom;");
+            css.Append("background-position: ").Append(backgroundImagePosition.ToString(CultureInfo.InvariantCulture)).Append("px ").Append(backgroundImagePosition.ToString(CultureInfo.InvariantCulture)).Append("px,right bottom;");
             css.Append("}");
             css.Append(".flipButton.back-button{");
             css.Append("background-color: transparent;");
             css.Append("background-image: url('ic_receipts_list.png'),url('page_curls_crop_gray.png');");
-            css.Append("background-size: ").Append(backgroundImageWidthHeight.ToString()).Append("px ").Append(backgroundImageWidthHeight.ToString()).Append("px , contain;");
+            css.Append("background-size: ").Append(backgroundImageWidthHeight.ToString(CultureInfo.InvariantCulture)).Append("px ").Append(backgroundImageWidthHeight.ToString(CultureInfo.InvariantCulture)).Append("px , contain;");
             css.Append("background-repeat: no-repeat,no-repeat;");
-            css.Append("background-position: ").Append(backgroundImagePosition.ToString()).Append("px ").Append(backgroundImagePosition.ToString()).Append("px, right bottom;");
+            css.Append("background-position: ").Append(backgroundImagePosition.ToString(CultureInfo.InvariantCulture)).Append("px ").Append(backgroundImagePosition.ToString(CultureInfo.InvariantCulture)).Append("px, right bottom;");
             css.Append("}");
             css.Append(".flipButton.hidden-button{ display:none;}");
             css.Append(".flipButton.invi-button{ visibility:hidden;}");
@@ -376,7 +377,7 @@ namespace SolvoRix.View
         {
             ARHttpService<BaseModel> httpService = new ARHttpService<BaseModel>();
             List<Task<Tuple<string, string>>> tasks = new List<Task<Tuple<string, string>>>();
-            imageWebViewer.IsVisible = false;
+            Device.BeginInvokeOnMainThread(() => imageWebViewer.IsVisible = false);
             tasks.Add(DownloadFileFromUrlAsync(httpService, receipt.Url));
             tasks.Add(DownloadFileFromUrlAsync(httpService, receipt.BackUrl));
 
@@ -418,7 +419,7 @@ namespace SolvoRix.View
 
         private async Task<bool> RetryDownload()
         {
-            imageWebViewer.IsVisible = false;
+            Device.BeginInvokeOnMainThread(() => imageWebViewer.IsVisible = false);
             AuthenticationBusiness AuthBuss = new AuthenticationBusiness();
             QRCodeBusiness QRBuss = new SolvoRix.Business.QRCodeBusiness();
             List<Task> tasks = new List<Task>();
