@@ -61,7 +61,7 @@ namespace SolvoRix.View
 
             // Raised by the view model when the date changes. Only the current platform's date
             // button is switched on here.
-            MessagingCenter.Subscribe<FilterPageViewModel>(this.pageModel, "DateChanged", (sender) =>
+            MessagingCenter.Subscribe<FilterPageViewModel>(this, "DateChanged", (sender) =>
             {
                 if (isIOS)
                 {
@@ -78,7 +78,7 @@ namespace SolvoRix.View
             // A date picker click sets the date filter from DateFilter itself: DateTime.MinValue
             // means no date is chosen, so the filter shows as off. Unlike DateChanged, both
             // platforms' buttons are updated.
-            MessagingCenter.Subscribe<String>("", "DatePickerClick", (sender) =>
+            MessagingCenter.Subscribe<String>(this, "DatePickerClick", (sender) =>
             {
                 if (pageModel.DateFilter.Equals(DateTime.MinValue))
                 {

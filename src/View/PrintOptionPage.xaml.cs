@@ -44,6 +44,7 @@ namespace SolvoRix.View
             // add MessagingCenter Subscriber close modal page when receiving message
             MessagingCenter.Subscribe<string>(this, "FinishPrint", (obj) =>
             {
+                MessagingCenter.Unsubscribe<string>(this, "FinishPrint");
                 this.Navigation.PopModalAsync(true);
             });
         }
@@ -58,6 +59,7 @@ namespace SolvoRix.View
 
         private void BtnCancel_Clicked(object sender, EventArgs e)
         {
+            MessagingCenter.Unsubscribe<string>(this, "FinishPrint");
             this.Navigation.PopModalAsync(true);
         }
        

@@ -483,9 +483,9 @@ namespace SolvoRix.View
                     {
                         FFImageLoading.ImageService.Instance.InvalidateCacheAsync(FFImageLoading.Cache.CacheType.All).ContinueWith(_ =>
                         {
-                            LoadData();
                             Device.BeginInvokeOnMainThread(() =>
                             {
+                                LoadData();
                                 ApplyFilter();
                                 UpdateUIafterLoadData();
                                 // Check if there is new receipt received by deeplink, sent by CallBackPage.xaml.cs
