@@ -35,7 +35,7 @@ namespace SolvoRix.Business
 		public async Task<QRCodedDecoder> GetQRCodedDecoder(string code)
 		{
 			var httpService = new ARHttpService<QRCodedDecoder>();
-			string url = string.Format(Constant.Url.QRCODEDECODER_URL, code);
+			string url = string.Format(Constant.Url.QRCODEDECODER_URL, Uri.EscapeDataString(code));
 			var rt = await httpService.GetData(url);
 			return rt;
 		}

@@ -187,6 +187,7 @@ namespace SolvoRix.Business
                         }
                         if ((item3.DeviceId == null || item3.DeviceId == "") && item3.Url != null)
                         {
+                            deviceId = "";
                             items = Regex.Split(item3.Url, SolvoRixUrl);
                             if (items.Length > 1)
                             {
@@ -232,6 +233,7 @@ namespace SolvoRix.Business
                         });
                     }
                 }
+                sqlConnection.Close();
                 return true;
 
             }

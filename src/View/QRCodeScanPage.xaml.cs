@@ -42,6 +42,7 @@ namespace SolvoRix.View
 		private int threshold;
 		private bool check = true;
 		private object lockerAlertObject = new object();
+		private object lockCurrentCode = new object();
 
 		public QRCodeScanPage()
 		{
@@ -180,7 +181,7 @@ namespace SolvoRix.View
 							QRScanScreenMess.Text = ARResources.MESS_AR0002_Wait;
 							if (CrossConnectivity.Current.IsConnected)
 							{
-								lock (currentCode)
+								lock (lockCurrentCode)
 								{
 									currentCode = result.Text;
 									MessagingCenter.Send<string>(currentCode, "ScanQRCode");
@@ -373,7 +374,7 @@ namespace SolvoRix.View
 						loading.IsVisible = true;
                         if (CrossConnectivity.Current.IsConnected)
                         {
-							lock (currentCode)
+							lock (lockCurrentCode)
 							{
 								currentCode = e.Device.Name;
 								isScan = false;

@@ -41,7 +41,7 @@ namespace SolvoRix.View
 		}
         void Browser_Navigated(object sender, WebNavigatedEventArgs e)
         {
-            if(e.Result == WebNavigationResult.Success)
+            if(e.Result != WebNavigationResult.Cancel)
             {
                 LoadingWebview.IsRunning = false;
                 LoadingWebview.IsVisible = false;
