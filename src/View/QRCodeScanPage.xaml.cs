@@ -365,8 +365,7 @@ namespace SolvoRix.View
 				isScan = false;
 				if (e.Device.Name != null && e.Device.Name.Length > 1 && e.Device.Name.Substring(0, 2).Equals("SM"))
                 {
-					App.BluetoothAdapter.ConnectToDeviceAsync(e.Device);
-					App.BluetoothAdapter.DisconnectDeviceAsync(e.Device);
+					App.BluetoothAdapter.ConnectToDeviceAsync(e.Device).ContinueWith(_ => App.BluetoothAdapter.DisconnectDeviceAsync(e.Device));
 					if (e.Device.Rssi >= threshold && e.Device.Rssi < 0)
 					{
 						App.Vibrate.Vibration(TimeSpan.FromMilliseconds(500));
