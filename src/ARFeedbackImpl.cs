@@ -17,8 +17,7 @@ namespace SolvoRix
         ///<Returns>IEnumerator<FeedbackEntity></Returns>
         public IEnumerator<FeedbackEntity> GetAll(SQLiteConnection sqliteConnection)
         {
-            IEnumerator<FeedbackEntity> Feedbacks = (IEnumerator<FeedbackEntity>)sqliteConnection.Table<FeedbackEntity>().GetEnumerator();
-            return Feedbacks;
+            return sqliteConnection.Table<FeedbackEntity>().GetEnumerator();
         }
 
         ///<Summary>

@@ -17,8 +17,7 @@ namespace SolvoRix
         ///<Returns>IEnumerator<QRCodedDecoderEntity></Returns>
         public IEnumerator<QRCodedDecoderEntity> GetAll(SQLiteConnection sqliteConnection)
         {
-            IEnumerator<QRCodedDecoderEntity> QRCodedDecoders = (IEnumerator<QRCodedDecoderEntity>)sqliteConnection.Table<QRCodedDecoderEntity>().GetEnumerator();
-            return QRCodedDecoders;
+            return sqliteConnection.Table<QRCodedDecoderEntity>().GetEnumerator();
         }
 
         ///<Summary>

@@ -46,8 +46,7 @@ namespace SolvoRix
         ///<Returns>IEnumerator<ReceiptsEntity></Returns>
         public IEnumerator<ReceiptsEntity> GetAll(SQLiteConnection sqliteConnection)
         {
-            IEnumerator<ReceiptsEntity> receiptss = (IEnumerator<ReceiptsEntity>)sqliteConnection.Table<ReceiptsEntity>().GetEnumerator();
-            return receiptss;
+            return sqliteConnection.Table<ReceiptsEntity>().GetEnumerator();
         }
 
         ///<Summary>

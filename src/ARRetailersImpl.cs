@@ -44,8 +44,7 @@ namespace SolvoRix
         ///<Returns>IEnumerator<RetailersEntity></Returns>
         public IEnumerator<RetailersEntity> GetAll(SQLiteConnection sqliteConnection)
         {
-            IEnumerator<RetailersEntity> retailerss = (IEnumerator<RetailersEntity>)sqliteConnection.Table<RetailersEntity>().GetEnumerator();
-            return retailerss;
+            return sqliteConnection.Table<RetailersEntity>().GetEnumerator();
         }
 
         ///<Summary>

@@ -39,8 +39,7 @@ namespace SolvoRix
         ///<Returns>IEnumerator<UserEntity></Returns>
         public IEnumerator<UserEntity> GetAll(SQLiteConnection sqliteConnection)
         {
-            IEnumerator<UserEntity> users = (IEnumerator<UserEntity>)sqliteConnection.Table<UserEntity>().GetEnumerator();
-            return users;
+            return sqliteConnection.Table<UserEntity>().GetEnumerator();
         }
 
         ///<Summary>

@@ -107,7 +107,7 @@ namespace SolvoRix
         public async Task<Answer> GetFeedback(string session, string deviceID, string receiptsDate, string answer)
         {
             var restService = new ARHttpService<Feedback>();
-            var ans = await restService.SaveData(Constant.Url.FEEDBACK_DEVICE_URL, new Feedback
+            return await restService.SaveData(Constant.Url.FEEDBACK_DEVICE_URL, new Feedback
             {
                 Answer = answer,
                 Key = "YOUR_APP_KEY",
@@ -115,8 +115,6 @@ namespace SolvoRix
                 Receipt_Date = receiptsDate,
                 Session = session
             }, true);
-
-            return ans;
         }
 
         ///<Summary>

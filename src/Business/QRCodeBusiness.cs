@@ -23,8 +23,7 @@ namespace SolvoRix.Business
 			string url = string.Format(Constant.Url.RECEIPTS_DEVICE_URL, Constant.KEY, session, beaconId);
 			try
 			{
-				var rt = httpService.GetData(url);
-				return rt;
+				return httpService.GetData(url);
 			}
 			catch
 			{
@@ -36,15 +35,13 @@ namespace SolvoRix.Business
 		{
 			var httpService = new ARHttpService<QRCodedDecoder>();
 			string url = string.Format(Constant.Url.QRCODEDECODER_URL, Uri.EscapeDataString(code));
-			var rt = await httpService.GetData(url);
-			return rt;
+			return await httpService.GetData(url);
 		}
 
 		public int SaveQRCodeDecoder(QRCodedDecoderEntity qrcodeddecoderEntity)
 		{
 			ARQRCodedDecoderInterface dbImpl = new ARQRCodedDecoderImpl();
-			int result = dbImpl.Save(sqlConnection, qrcodeddecoderEntity);
-			return result;
+			return dbImpl.Save(sqlConnection, qrcodeddecoderEntity);
 		}
 		public QRCodedDecoderEntity GetQRCodeDecoderData(string id)
 		{
@@ -65,14 +62,12 @@ namespace SolvoRix.Business
 		{
 			var httpService = new ARHttpService<Receipts>();
 			string url = string.Format(Constant.Url.RECEIPTS_URL, Constant.KEY, session, retailer_id, device_id, receipts_id);
-			var rt = await httpService.GetData(url);
-			return rt;
+			return await httpService.GetData(url);
 		}
 		public int SaveReceiptsData(ReceiptsEntity receiptsEntity)
 		{
 			ARReceiptsInterface dbImpl = new ARReceiptsImpl();
-			int result = dbImpl.Save(sqlConnection, receiptsEntity);
-			return result;
+			return dbImpl.Save(sqlConnection, receiptsEntity);
 		}
 		public ReceiptsEntity GetReceiptsData(string id)
 		{
@@ -108,20 +103,17 @@ namespace SolvoRix.Business
 		{
 			var httpService = new ARHttpService<Retailers>();
 			string url = string.Format(Constant.Url.RETAILERS_URL, Constant.KEY, session, retailerId);
-			var rt = await httpService.GetData(url);
-			return rt;
+			return await httpService.GetData(url);
 		}
 		public int SaveRetailers(RetailersEntity retailerEntity)
 		{
 			ARRetailersInterface dbImpl = new ARRetailersImpl();
-			int result = dbImpl.Save(sqlConnection, retailerEntity);
-			return result;
+			return dbImpl.Save(sqlConnection, retailerEntity);
 		}
 		public int UpdateRetailers(RetailersEntity retailerEntity)
 		{
 			ARRetailersInterface dbImpl = new ARRetailersImpl();
-			int result = dbImpl.Update(sqlConnection, retailerEntity);
-			return result;
+			return dbImpl.Update(sqlConnection, retailerEntity);
 		}
 		public RetailersEntity GetRetailersData(string id)
 		{
