@@ -41,7 +41,7 @@ namespace SolvoRix.Business
                 IOSTagEntity item = tagEntities.Current;
                 if (newDict.ContainsKey(item.ReceiptId))
                 {
-                    var temp = (Dictionary<string, bool>)newDict[item.ReceiptId];
+                    var temp = newDict[item.ReceiptId];
                     if (item.Tag == 1)
                     {
                         temp["Personal"] = true;
@@ -68,47 +68,47 @@ namespace SolvoRix.Business
                     newDict.Add(item.ReceiptId, temp);
                 }
             }
-            IOSReceiptsEntity item3 = null;
+            IOSReceiptsEntity receipt = null;
             DateTime date;
             string tag = "";
             while (receipts.MoveNext())
             {
-                item3 = receipts.Current;
-                if (newDict.ContainsKey(item3.ZPK))
+                receipt = receipts.Current;
+                if (newDict.ContainsKey(receipt.ZPK))
                 {
-                    tag = ConvertTag(newDict[item3.ZPK]);
+                    tag = ConvertTag(newDict[receipt.ZPK]);
                 }
                 else
                 {
                     tag = "";
                 }
-                date = DependencyService.Get<IFileHelper>().StringToDateTime(item3.Upload);
+                date = DependencyService.Get<IFileHelper>().StringToDateTime(receipt.Upload);
 
                 business.SaveReceiptsData(new ReceiptsEntity()
                 {
-                    RetailerId = item3.RetailerId,
-                    DeviceId = item3.DeviceId,
-                    ReceiptId = item3.ReceiptId,
-                    Url = item3.Url,
-                    BackUrl = item3.BackUrl,
+                    RetailerId = receipt.RetailerId,
+                    DeviceId = receipt.DeviceId,
+                    ReceiptId = receipt.ReceiptId,
+                    Url = receipt.Url,
+                    BackUrl = receipt.BackUrl,
                     Uploaded = date.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture),
                     UrlLocal = "",
                     BackUrlLocal = "",
                     Tag = tag
                 });
             }
-            IOSRetailerEntity item4 = null;
+            IOSRetailerEntity retailer = null;
             while (retailers.MoveNext())
             {
-                item4 = retailers.Current;
-                var isNew = item4.UpdatedEngage == 1 ? true : false;
+                retailer = retailers.Current;
+                var isNew = retailer.UpdatedEngage == 1 ? true : false;
                 business.SaveRetailers(new RetailersEntity()
                 {
-                    RetailerId = item4.RetailerId,
-                    Name = item4.Name,
-                    PictureUrl = item4.PictureUrl,
-                    ThumbnailUrl = item4.ThumbnailUrl,
-                    EngagementUrl = item4.EngagementUrl,
+                    RetailerId = retailer.RetailerId,
+                    Name = retailer.Name,
+                    PictureUrl = retailer.PictureUrl,
+                    ThumbnailUrl = retailer.ThumbnailUrl,
+                    EngagementUrl = retailer.EngagementUrl,
                     ThumbnailUrlLocal = "",
                     PictureUrlLocal = "",
                     IsNew = isNew
@@ -140,7 +140,7 @@ namespace SolvoRix.Business
                         AndroidTagEntity item = tagEntities.Current;
                         if (newDict.ContainsKey(item.ReceiptId))
                         {
-                            var temp = (Dictionary<string, bool>)newDict[item.ReceiptId];
+                            var temp = newDict[item.ReceiptId];
                             if (("2").Equals(item.TagId))
                             {
                                 temp["Personal"] = true;
@@ -169,26 +169,26 @@ namespace SolvoRix.Business
                         }
 
                     }
-                    AndroidReceiptsEntity item3 = null;
+                    AndroidReceiptsEntity receipt = null;
                     string tag = "";
                     string[] items;
                     string deviceId = "";
                     string SolvoRixUrl = "devices/";
                     while (receipts.MoveNext())
                     {
-                        item3 = receipts.Current;
-                        if (newDict.ContainsKey(item3.ReceiptId))
+                        receipt = receipts.Current;
+                        if (newDict.ContainsKey(receipt.ReceiptId))
                         {
-                            tag = ConvertTag(newDict[item3.ReceiptId]);
+                            tag = ConvertTag(newDict[receipt.ReceiptId]);
                         }
                         else
                         {
                             tag = "";
                         }
-                        if ((item3.DeviceId == null || item3.DeviceId == "") && item3.Url != null)
+                        if ((receipt.DeviceId == null || receipt.DeviceId == "") && receipt.Url != null)
                         {
                             deviceId = "";
-                            items = Regex.Split(item3.Url, SolvoRixUrl);
+                            items = Regex.Split(receipt.Url, SolvoRixUrl);
                             if (items.Length > 1)
                             {
                                 items = Regex.Split(items[1], "/");
@@ -201,32 +201,32 @@ namespace SolvoRix.Business
                         }
                         else
                         {
-                            deviceId = item3.DeviceId;
+                            deviceId = receipt.DeviceId;
                         }
                         business.SaveReceiptsData(new ReceiptsEntity()
                         {
-                            RetailerId = item3.RetailerId,
+                            RetailerId = receipt.RetailerId,
                             DeviceId = deviceId,
-                            ReceiptId = item3.ReceiptId,
-                            Url = item3.Url,
-                            BackUrl = item3.BackUrl,
-                            Uploaded = item3.Upload,
+                            ReceiptId = receipt.ReceiptId,
+                            Url = receipt.Url,
+                            BackUrl = receipt.BackUrl,
+                            Uploaded = receipt.Upload,
                             UrlLocal = "",
                             BackUrlLocal = "",
                             Tag = tag
                         });
                     }
-                    AndroidRetailerEntity item4 = null;
+                    AndroidRetailerEntity retailer = null;
                     while (retailers.MoveNext())
                     {
-                        item4 = retailers.Current;
+                        retailer = retailers.Current;
                         business.SaveRetailers(new RetailersEntity()
                         {
-                            RetailerId = item4.RetailerId,
-                            Name = item4.Name,
-                            PictureUrl = item4.PictureUrl,
-                            ThumbnailUrl = item4.ThumbnailUrl,
-                            EngagementUrl = item4.EngagementUrl,
+                            RetailerId = retailer.RetailerId,
+                            Name = retailer.Name,
+                            PictureUrl = retailer.PictureUrl,
+                            ThumbnailUrl = retailer.ThumbnailUrl,
+                            EngagementUrl = retailer.EngagementUrl,
                             ThumbnailUrlLocal = "",
                             PictureUrlLocal = "",
                             IsNew = false
