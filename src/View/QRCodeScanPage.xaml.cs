@@ -40,7 +40,7 @@ namespace SolvoRix.View
 		private bool firstTime = true;
 		private object LockLoadSurvey = new object();
 		private int threshold;
-		private bool check = true;
+		private bool canShowAlert = true;
 		private object lockerAlertObject = new object();
 		private object lockCurrentCode = new object();
 
@@ -251,10 +251,10 @@ namespace SolvoRix.View
 
         private async void ShowMessages(string mesage)
         {
-            if (check)
+            if (canShowAlert)
             {
-                check = false;
-                if (!await DisplayAlert(ARResources.MESS_AR0008_Title, mesage, null, ARResources.MESS_AR0008_OK)) check = true;
+                canShowAlert = false;
+                if (!await DisplayAlert(ARResources.MESS_AR0008_Title, mesage, null, ARResources.MESS_AR0008_OK)) canShowAlert = true;
             }
             loading.IsVisible = false;
             isScan = true;
@@ -359,7 +359,7 @@ namespace SolvoRix.View
 
 		private void DeviceDiscovered(object sender, DeviceEventArgs e)
         {
-			bool kt = true;
+			bool restartScan = true;
 			if (isScan)
             {
 				isScan = false;
@@ -379,7 +379,7 @@ namespace SolvoRix.View
 								isScan = false;
 								MessagingCenter.Send<string>(currentCode, "VerifyBeacon");
 							}
-							kt = false;
+							restartScan = false;
 						}
                         else
                         {
@@ -392,7 +392,7 @@ namespace SolvoRix.View
                     }
 
 				}
-                if (kt)
+                if (restartScan)
                 {
 					isScan = true;
 					App.BluetoothAdapter.StartScanningForDevicesAsync();

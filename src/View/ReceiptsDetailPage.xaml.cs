@@ -411,10 +411,10 @@ namespace SolvoRix.View
 
         private async Task<Tuple<string, string>> DownloadFileFromUrlAsync(ARHttpService<BaseModel> httpService, string url)
         {
-            string urlLocal, _front;
+            string urlLocal, shownUrl;
             urlLocal = string.IsNullOrEmpty(url) ? "" : await httpService.DownloadFileFromUrl(url, "Temp", 0);
-            _front = (urlLocal != "" && Device.RuntimePlatform == Device.iOS) ? ToDataUrl(urlLocal) : urlLocal;
-            return new Tuple<string, string>(urlLocal, _front);
+            shownUrl = (urlLocal != "" && Device.RuntimePlatform == Device.iOS) ? ToDataUrl(urlLocal) : urlLocal;
+            return new Tuple<string, string>(urlLocal, shownUrl);
         }
 
         private async Task<bool> RetryDownload()

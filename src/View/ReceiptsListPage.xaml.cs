@@ -130,17 +130,17 @@ namespace SolvoRix.View
         {
 
 
-            QRCodeBusiness Ibusiness = new QRCodeBusiness();
-            var enumer = Ibusiness.GetSolvoRixData();
+            QRCodeBusiness business = new QRCodeBusiness();
+            var enumer = business.GetSolvoRixData();
             ARListSolvoRix.Clear();
             while (enumer.MoveNext())
             {
                 var item = enumer.Current;
                 var receipt = new QRCodedDecoder(item.RetailerId, item.DeviceId, item.ReceiptId); 
-                var retailer = Ibusiness.GetRetailersData(item.RetailerId);
+                var retailer = business.GetRetailersData(item.RetailerId);
                 DateTime processDate = DateTime.ParseExact(item.Uploaded, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-                var ACLPIMB = new ReceiptsListPageItem(receipt, item, processDate, retailer,item.Tag);
-                ARListSolvoRix.Add(ACLPIMB);
+                var listItem = new ReceiptsListPageItem(receipt, item, processDate, retailer,item.Tag);
+                ARListSolvoRix.Add(listItem);
             }
 
             UpdateReceiptsListViewAndItemsSource(ARListSolvoRix);

@@ -25,12 +25,12 @@ namespace SolvoRix.View
             int triangleCount = screenWidth / 15 + 1;
             for (int i = 0; i < triangleCount; i++)
             {
-                Image img1 = new Image();
-                Image img2 = new Image();
-                img1.Source = ImageSource.FromFile("ic_triangle_down.png");
-                header.Children.Add(img1);
-                img2.Source = ImageSource.FromFile("ic_triangle_up.png");
-                footer.Children.Add(img2);
+                Image imgDown = new Image();
+                Image imgUp = new Image();
+                imgDown.Source = ImageSource.FromFile("ic_triangle_down.png");
+                header.Children.Add(imgDown);
+                imgUp.Source = ImageSource.FromFile("ic_triangle_up.png");
+                footer.Children.Add(imgUp);
             }
             btnSelectTag.HeightRequest = 50;
             btnSelectTag.MinimumWidthRequest = DependencyService.Get<IFileHelper>().CaculateWidthofText(ARResources.ARSC011_Button_SelectTags, 17) + 20;

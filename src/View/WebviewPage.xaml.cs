@@ -18,7 +18,7 @@ namespace SolvoRix.View
             // Center the loading indicator in the AbsoluteLayout.
             AbsoluteLayout.SetLayoutFlags(LoadingWebview,AbsoluteLayoutFlags.All);
             AbsoluteLayout.SetLayoutBounds(LoadingWebview, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
-            AAA.Children.Add(LoadingWebview);
+            pageLayout.Children.Add(LoadingWebview);
             LoadWebviewPage();
             Browser.Navigated += Browser_Navigated;
         }
