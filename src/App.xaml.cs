@@ -156,7 +156,7 @@ namespace SolvoRix
         {
             var nv = new NavigationPage(page)
             {
-                BarBackgroundColor = Color.FromHex("#327eba"),
+                BarBackgroundColor = Color.FromHex(Constant.ColorHex.NAVIGATION_BAR_COLOR),
                 BarTextColor = Color.White
             };
             _ARRootPage.Detail = nv;

@@ -396,7 +396,7 @@ namespace SolvoRix.View
             // the tag's text.
             if (item.IsSelected)
             {
-                item.TextColor = Color.FromHex("1c75bc");
+                item.TextColor = Color.FromHex(Constant.ColorHex.TEXT_CELL_COLOR_BLUE);
             }
             else
             {

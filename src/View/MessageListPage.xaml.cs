@@ -94,7 +94,7 @@ namespace SolvoRix.View {
 
                     MessageListPageItem currentSelect = e.SelectedItem as MessageListPageItem;
                     currentSelect.IsNew = false;
-                    currentSelect.Color = Color.FromHex("#1c75bc");
+                    currentSelect.Color = Color.FromHex(Constant.ColorHex.TEXT_CELL_COLOR_BLUE);
                     OnPropertyChanged("MessageSelected");
 
                     QRCodeBusiness QRBussiness = new QRCodeBusiness();
