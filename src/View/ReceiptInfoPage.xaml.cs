@@ -1,57 +1,41 @@
+using SolvoRix.Model;
+using SolvoRix.Resx;
+using SolvoRix.Utils;
 using Xamarin.Forms;
 
 namespace SolvoRix.View
 {
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("View\\ReceiptInfoPage.xaml")]
-    public class ReceiptInfoPage : global::Xamarin.Forms.ContentPage
+    public partial class ReceiptInfoPage : ContentPage
     {
-        SolvoRix.Model.ReceiptsListPageItem _receiptItem;
-        global::Xamarin.Forms.StackLayout layoutTagBussiness;
-        global::Xamarin.Forms.StackLayout layoutTagPersonal;
-#pragma warning disable 169, 649
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.BoxView headerMarginTop;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.StackLayout header;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.Label lbReceiptName;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.Label lbDateTime;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.Button btnSelectTag;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.StackLayout viewTags;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::FFImageLoading.Forms.CachedImage img;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.StackLayout footer;
-#pragma warning restore 169, 649
+        ReceiptsListPageItem _receiptItem;
+        StackLayout layoutTagBussiness;
+        StackLayout layoutTagPersonal;
 
         bool isLoadEditPage = true;
         private readonly object lockLoadEditPage = new object();
-        public ReceiptInfoPage(SolvoRix.Model.ReceiptsListPageItem itemReceipt)
+        public ReceiptInfoPage(ReceiptsListPageItem itemReceipt)
         {
             InitializeComponent();
 
-            headerMarginTop.HeightRequest = Xamarin.Forms.DependencyService.Get<SolvoRix.Utils.IDevice>().StatusBarHeight;
+            headerMarginTop.HeightRequest = DependencyService.Get<IDevice>().StatusBarHeight;
             var width = App.ScreenWidth;
             var totalBoxes = width / 15 + 1;
             for (int i = 0; i < totalBoxes; i++)
             {
-                var imgDown = new global::Xamarin.Forms.Image();
-                var imgUp = new global::Xamarin.Forms.Image();
-                imgDown.Source = Xamarin.Forms.ImageSource.FromFile("ic_triangle_down.png");
+                var imgDown = new Image();
+                var imgUp = new Image();
+                imgDown.Source = ImageSource.FromFile("ic_triangle_down.png");
                 header.Children.Add(imgDown);
-                imgUp.Source = Xamarin.Forms.ImageSource.FromFile("ic_triangle_up.png");
+                imgUp.Source = ImageSource.FromFile("ic_triangle_up.png");
                 footer.Children.Add(imgUp);
             }
 
             btnSelectTag.HeightRequest = 50;
-            btnSelectTag.MinimumWidthRequest = DependencyService.Get<Utils.IFileHelper>().CaculateWidthofText(Resx.ARResources.ARSC011_Button_SelectTags, 17) + 20;
-            btnSelectTag.WidthRequest = DependencyService.Get<Utils.IFileHelper>().CaculateWidthofText(Resx.ARResources.ARSC011_Button_SelectTags, 17) + 20;
+            btnSelectTag.MinimumWidthRequest = DependencyService.Get<IFileHelper>().CaculateWidthofText(ARResources.ARSC011_Button_SelectTags, 17) + 20;
+            btnSelectTag.WidthRequest = DependencyService.Get<IFileHelper>().CaculateWidthofText(ARResources.ARSC011_Button_SelectTags, 17) + 20;
             _receiptItem = itemReceipt;
             lbReceiptName.Text = _receiptItem.RetailerName;
-            var date = string.Format(Resx.ARResources.FORMAT_DATE, _receiptItem.LastDate);
+            var date = string.Format(ARResources.FORMAT_DATE, _receiptItem.LastDate);
             lbDateTime.Text = date;
 
             img.Source = _receiptItem.ThumbImage;
@@ -104,7 +88,7 @@ namespace SolvoRix.View
 
             UpdateListTags();
 
-            Xamarin.Forms.MessagingCenter.Subscribe<ReceiptInfoPage>(this, "UpdateListTags", (sender) =>
+            MessagingCenter.Subscribe<ReceiptInfoPage>(this, "UpdateListTags", (sender) =>
             {
                 UpdateListTags();
             }, null);
@@ -138,7 +122,7 @@ namespace SolvoRix.View
 
         private void UpdateListTags()
         {
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 viewTags.Children.Clear();
                 if (_receiptItem.TagBusiness.IsSelected || _receiptItem.TagPersonal.IsSelected)
@@ -174,20 +158,6 @@ namespace SolvoRix.View
                     Navigation.PushModalAsync(page);
                 }
             }
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private void InitializeComponent()
-        {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(ReceiptInfoPage));
-            headerMarginTop = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.BoxView>(this, "headerMarginTop");
-            header = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "header");
-            lbReceiptName = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "lbReceiptName");
-            lbDateTime = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "lbDateTime");
-            btnSelectTag = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Button>(this, "btnSelectTag");
-            viewTags = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "viewTags");
-            img = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::FFImageLoading.Forms.CachedImage>(this, "img");
-            footer = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "footer");
         }
     }
 }
