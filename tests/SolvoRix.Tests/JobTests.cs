@@ -4,7 +4,7 @@ using Xunit;
 
 namespace SolvoRix.Tests
 {
-    /// <summary>One test a job of JOBS.md, done through the phone stand-in as a user would.</summary>
+    /// <summary>One test a job of the README, done through the phone stand-in as a user would.</summary>
     public class JobTests
     {
         [Fact]

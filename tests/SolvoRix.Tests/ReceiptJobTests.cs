@@ -12,7 +12,7 @@ using Xunit;
 
 namespace SolvoRix.Tests
 {
-    /// <summary>Jobs 2 to 8 of JOBS.md (the kept receipts), and the rules they rest on.</summary>
+    /// <summary>Jobs 2 to 8 of the README (the kept receipts), and the rules they rest on.</summary>
     public class ReceiptJobTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SolvoRix.Tests
 {
-    /// <summary>Jobs 9 to 15 of JOBS.md (scan, beacon, survey, messages, menu, initial screen,
+    /// <summary>Jobs 9 to 15 of the README (scan, beacon, survey, messages, menu, initial screen,
     /// sleep and resume) and the rules they rest on, done through the phone stand-in.</summary>
     public class ScanJobTests
     {
